@@ -1,0 +1,12 @@
+using DevExpress.Xpf.Core;
+
+namespace Sage.PL.Common.Styles.Generic.Behaviors
+{
+    public static class Styles
+    {
+        public static void SetApplicationSageTheme()
+        {
+            ApplicationThemeHelper.ApplicationThemeName = "Sage";
+        }
+    }
+}

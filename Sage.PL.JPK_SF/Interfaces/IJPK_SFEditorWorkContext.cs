@@ -1,0 +1,6 @@
+namespace Sage.PL.JPK_SF.Interfaces
+{
+    public interface IJPK_SFEditorWorkContext
+    {
+    }
+}
