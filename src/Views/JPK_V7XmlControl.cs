@@ -1,5 +1,4 @@
 using DevExpress.Mvvm;
-using DevExpress.Office.Utils;
 using DevExpress.Spreadsheet;
 using Sage.PL.JPK_SF.ApplicationLayer.DTO;
 using Sage.PL.JPK_SF.ApplicationLayer.Services;
