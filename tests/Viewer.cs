@@ -37,7 +37,7 @@ namespace Sage.PL.JPK_V7.Tests
 
         protected static string Sale(int lp, string nip, string doc, string k19, string k20 = "23.00") =>
             $"<tns:SprzedazWiersz><tns:LpSprzedazy>{lp}</tns:LpSprzedazy><tns:NrKontrahenta>{nip}</tns:NrKontrahenta>" +
-            $"<tns:NazwaKontrahenta>Firma {lp}</tns:NazwaKontrahenta><tns:DowodSprzedazy>{doc}</tns:DowodSprzedazy>" +
+            $"<tns:NazwaKontrahenta>Firma {nip}</tns:NazwaKontrahenta><tns:DowodSprzedazy>{doc}</tns:DowodSprzedazy>" +
             $"<tns:DataWystawienia>2022-01-10</tns:DataWystawienia><tns:K_19>{k19}</tns:K_19><tns:K_20>{k20}</tns:K_20></tns:SprzedazWiersz>\n";
 
         protected static string Purchase(int lp, string nip, string doc, string k42) =>
