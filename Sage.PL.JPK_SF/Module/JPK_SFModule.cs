@@ -3,6 +3,7 @@ using Microsoft.Practices.Unity;
 using Sage.PL.JPK_SF.ApplicationLayer.Services;
 using Sage.PL.JPK_SF.Interfaces.Repositories;
 using Sage.PL.JPK_SF.Interfaces.Services;
+using Sage.PL.JPK_SF.ViewLayer;
 
 namespace Sage.PL.JPK_SF.Module
 {
@@ -30,7 +31,7 @@ namespace Sage.PL.JPK_SF.Module
             container.RegisterType<IJPK_SFSchemaUseService, JPK_SFSchemaUseService>(new ContainerControlledLifetimeManager());
             container.RegisterType<IJPK_SFVersionedSchemaRepository, JPK_SFVersionedSchemaRepository>(new ContainerControlledLifetimeManager());
             container.RegisterType<JPK_SF_NamespaceConverter>(new ContainerControlledLifetimeManager());
-            container.RegisterType<IJPK_SF_ControlNavigator, ViewLayer.JPK_SF_ControlNavigator>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IJPK_SF_ControlNavigator, JPK_SF_ControlNavigator>(new ContainerControlledLifetimeManager());
         }
     }
 }
