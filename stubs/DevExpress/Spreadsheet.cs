@@ -245,7 +245,6 @@ namespace DevExpress.Spreadsheet
         }
 
         public bool IsEmpty => value == null;
-        public bool IsText => value is string;
         public bool IsNumeric => value is double;
         public string TextValue => value as string;
         public double NumericValue => value is double d ? d : 0;
