@@ -1,8 +1,9 @@
-// Stand-in for DevExpress.Spreadsheet: a small in-memory document model with no WPF type; formulas are kept, not calculated.
+// Stand-in for DevExpress.Spreadsheet: a small in-memory document model with no WPF type; of formulas it calculates only a call of a custom function.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 
 namespace DevExpress.Spreadsheet
@@ -217,14 +218,27 @@ namespace DevExpress.Spreadsheet
 
         public int RowIndex => TopRowIndex;
         public int ColumnIndex => LeftColumnIndex;
-        public CellValue Value { get => value; set => this.value = value ?? CellValue.Empty; }
-        // Kept as text: nothing is calculated.
+        public CellValue Value { get => Calculate() ?? value; set => this.value = value ?? CellValue.Empty; }
         public string Formula { get; set; }
-        public string DisplayText => value.ToString();
+        public string DisplayText => Value.ToString();
         public Alignment Alignment { get; } = new Alignment();
         internal bool HasData => !value.IsEmpty || Formula != null;
 
         public void SetValue(object value) => Value = CellValue.FromObject(value);
+
+        // Only =Name("text", 1.5) with Name one of the workbook's custom functions, calculated when
+        // read, so that a function added after the formula counts; null for any other formula.
+        CellValue Calculate()
+        {
+            int open = Formula?.IndexOf('(') ?? -1;
+            var functions = Worksheet.Workbook.CustomFunctions;
+            string name = open > 0 ? Formula.Substring(1, open - 1) : null;
+            if (name == null || !Formula.StartsWith("=") || !Formula.EndsWith(")") || !functions.Contains(name))
+                return null;
+            var parameters = Formula.Substring(open + 1, Formula.Length - open - 2).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim())
+                .Select(x => x.StartsWith("\"") ? x.Trim('"') : (ParameterValue)double.Parse(x, CultureInfo.InvariantCulture)).ToList();
+            return functions[name].Evaluate(parameters, new EvaluationContext());
+        }
     }
 
     public class CellValue
