@@ -37,7 +37,7 @@ namespace Sage.PL.JPK_V7.Viewer.Views
 
         public virtual void Initialize(JPK_V7XmlViewModel viewModel, IJPK_SF_ControlNavigator shellNavigator, ICompanyDataRepository companyDataRepository, IJPK_SFEditorWorkContext workContext)
         {
-            DataContext = ViewModel = viewModel;
+            ViewModel = viewModel;
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
             viewModel.Error += ViewModel_Error;
             viewModel.UserMessage += ViewModel_UserMessage;
@@ -204,9 +204,11 @@ namespace Sage.PL.JPK_V7.Viewer.Views
             return !string.IsNullOrEmpty(text) && text.Split('\n').Length >= lines;
         }
 
-        // The workbook is filled by Initialize and LoadData; nothing waits for the control to load.
+        // The bindings read the view model only now, after the Initialize overrides have set its
+        // static filter flags.
         protected void spreadsheet_Loaded(object sender, RoutedEventArgs e)
         {
+            DataContext = ViewModel;
         }
 
         protected void spreadsheet_CellBeginEdit(object sender, SpreadsheetCellCancelEventArgs e)
