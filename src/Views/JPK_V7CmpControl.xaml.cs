@@ -127,8 +127,9 @@ namespace Sage.PL.JPK_V7.Viewer.Views
             Worksheet worksheet = worksheetTable.DataRange.Worksheet;
             TableColumn statusCol = worksheetTable.Columns.Last();
             int leftRowIndex = worksheetTable.DataRange.LeftColumnIndex;
-            // Rows with an empty status are unchanged and get no style or comment.
-            foreach (var cell in statusCol.DataRange.ExistingCells.Where(x => !string.IsNullOrEmpty(x.DisplayText)))
+            // Rows with an empty status are unchanged and rows hidden by the filter are not shown;
+            // neither gets a style or comment, so navigation only reaches the shown differences.
+            foreach (var cell in statusCol.DataRange.ExistingCells.Where(x => !string.IsNullOrEmpty(x.DisplayText) && worksheet.Rows[x.RowIndex].Visible))
             {
                 // The row range stops one column short of the status cell, so the status cell
                 // keeps its own formatting.

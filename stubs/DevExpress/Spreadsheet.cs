@@ -89,6 +89,7 @@ namespace DevExpress.Spreadsheet
         public CommentCollection Comments { get; } = new CommentCollection();
         // Rows hidden by an auto-filter.
         public HashSet<int> HiddenRows { get; } = new HashSet<int>();
+        public RowCollection Rows => new RowCollection(this);
         // The top-left cell shown, kept since nothing renders the sheet.
         public int ScrollRow { get; private set; }
         public int ScrollColumn { get; private set; }
@@ -136,6 +137,20 @@ namespace DevExpress.Spreadsheet
                 column = column * 26 + char.ToUpperInvariant(reference[i]) - 'A' + 1;
             return Tuple.Create(column - 1, int.Parse(reference.Substring(i)) - 1);
         }
+    }
+
+    public class RowCollection
+    {
+        readonly Worksheet sheet;
+
+        internal RowCollection(Worksheet sheet) { this.sheet = sheet; }
+
+        public Row this[int index] => new Row { Visible = !sheet.HiddenRows.Contains(index) };
+    }
+
+    public class Row
+    {
+        public bool Visible { get; internal set; }
     }
 
     public class CellCollection
