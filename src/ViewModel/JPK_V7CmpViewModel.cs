@@ -404,11 +404,16 @@ namespace Sage.PL.JPK_V7.Viewer.ViewModel
 					// from the base file.
 					if (row2 != null)
 					{
+						// A row of the other file paired already means this file repeats the key.
+						if (usedRows.ContainsKey(row2))
+							throw new Exception(GetKeyMessage(row1, el1, baseFile: true));
+
 						usedRows.Add(row1, row2);
 						usedRows.Add(row2, row1);
 					}
-					SetProgress();
 				}
+				// Paired rows count too, so the progress reaches its total.
+				SetProgress();
 			}
 		}
 		private void Compare(List<MainElementData> ltBase, List<MainElementData> ltOther)

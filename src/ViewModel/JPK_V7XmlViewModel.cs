@@ -561,9 +561,12 @@ namespace Sage.PL.JPK_V7.Viewer.ViewModel
           }
         }
         else
+        {
           AddRowForElement(elementData, null, elementData.InstElem, 0, elementData.Index + 1, 0, xRoot); // dodaj wiersze do "tabeli" względem danego rodzaju zbioru danych - wiersze zależne od instancji
 
-        SetProgress();
+          // A multi-root element has made its step per row above.
+          SetProgress();
+        }
       }
     }
 
