@@ -126,38 +126,38 @@ namespace Sage.PL.JPK_V7.Viewer.Views
 
             Worksheet worksheet = worksheetTable.DataRange.Worksheet;
             TableColumn statusCol = worksheetTable.Columns.Last();
-            int leftRowIndex = worksheetTable.DataRange.LeftColumnIndex;
+            int leftColumnIndex = worksheetTable.DataRange.LeftColumnIndex;
             // Rows with an empty status are unchanged and rows hidden by the filter are not shown;
             // neither gets a style or comment, so navigation only reaches the shown differences.
             foreach (var cell in statusCol.DataRange.ExistingCells.Where(x => !string.IsNullOrEmpty(x.DisplayText) && worksheet.Rows[x.RowIndex].Visible))
             {
                 // The row range stops one column short of the status cell, so the status cell
                 // keeps its own formatting.
-                Range rowCells = worksheet.Range.FromLTRB(leftRowIndex, cell.RowIndex, cell.ColumnIndex - 1, cell.RowIndex);
+                Range rowCells = worksheet.Range.FromLTRB(leftColumnIndex, cell.RowIndex, cell.ColumnIndex - 1, cell.RowIndex);
 
-                string el = cell.DisplayText;
+                string status = cell.DisplayText;
                 // A status text other than the three known ones has no entry here and throws
                 // KeyNotFoundException.
-                rowCells.Style = Workbook.Styles[tableStyle[el]];
+                rowCells.Style = Workbook.Styles[tableStyle[status]];
                 cell.Alignment.Horizontal = SpreadsheetHorizontalAlignment.Center;
-                if (string.Equals(el, JPK_V7CmpViewModel.StatusModified))
+                if (string.Equals(status, JPK_V7CmpViewModel.StatusModified))
                 {
                     // Builds the row id by joining key cell texts with a NUL separator; it must
                     // match the key format of ModifiedCells, or the lookup below throws. A key
                     // cell with no existing cell adds null, which Join turns into an empty part.
-                    string id = string.Join("\0", keys.Select(x => rowCells.ExistingCells.Where(y => x == y.ColumnIndex - leftRowIndex).Select(y => y.DisplayText).FirstOrDefault()));
+                    string id = string.Join("\0", keys.Select(x => rowCells.ExistingCells.Where(y => x == y.ColumnIndex - leftColumnIndex).Select(y => y.DisplayText).FirstOrDefault()));
                     foreach (var kv in data.ModifiedCells[id])
                     {
                         // Item1 is a column offset from the table's left edge and Item2 the
                         // previous value shown in the note.
-                        Cell mCell = rowCells.ExistingCells.Where(y => kv.Item1 == y.ColumnIndex - leftRowIndex).FirstOrDefault();
+                        Cell mCell = rowCells.ExistingCells.Where(y => kv.Item1 == y.ColumnIndex - leftColumnIndex).FirstOrDefault();
                         if (mCell != null)
                             worksheet.Comments.Add(mCell, string.Empty, "Zmodyfikowany z:" + Environment.NewLine + kv.Item2);
                     }
                 }
                 else
                 {
-                    worksheet.Comments.Add(rowCells, string.Empty, (string.Equals(el, JPK_V7CmpViewModel.StatusNew) ? "Dodany" : "Usunięty"));
+                    worksheet.Comments.Add(rowCells, string.Empty, (string.Equals(status, JPK_V7CmpViewModel.StatusNew) ? "Dodany" : "Usunięty"));
                 }
             }
         }
