@@ -227,7 +227,7 @@ namespace Sage.PL.JPK_V7.Viewer.ViewModel
 			// A key is treated as an exception when any key field other than the last equals the
 			// marker, found as the marker followed by the separator, or when the key ends with it.
 			// The test ignores case.
-			if (key.IndexOf("BRAK\0", StringComparison.InvariantCultureIgnoreCase) < 0 &&
+			if (key.IndexOf(_ExceptionFieldName + "\0", StringComparison.InvariantCultureIgnoreCase) < 0 &&
 				!key.EndsWith(_ExceptionFieldName, StringComparison.InvariantCultureIgnoreCase))
 			{
 				return true;
