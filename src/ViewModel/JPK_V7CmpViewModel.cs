@@ -310,20 +310,20 @@ namespace Sage.PL.JPK_V7.Viewer.ViewModel
 			}
 
 			var laKey = TranslateNameToIndex(el1.ComparisonParameters.KeyElements, el1.Table);
-			var laData = TranslateNameToIndex(el1.ComparisonParameters.SkipedElements, el1.Table);
+			var laSkipped = TranslateNameToIndex(el1.ComparisonParameters.SkipedElements, el1.Table);
 			var listOfModifiableData = new List<int>();
 			var listOfIgnorableData = new List<int>();
 
 			for (int i = 0; i < el1.Table.Columns.Count; i++)
 			{
-				if (!laKey.Contains(i) && !laData.Contains(i))
+				if (!laKey.Contains(i) && !laSkipped.Contains(i))
 				{
 					listOfModifiableData.Add(i);
 				}
 
 				// Key columns stay in this list, so a row with an exception key is matched on its
 				// key and data together.
-				if (!laData.Contains(i))
+				if (!laSkipped.Contains(i))
 				{
 					listOfIgnorableData.Add(i);
 				}
