@@ -572,24 +572,24 @@ namespace Sage.PL.JPK_V7.Viewer.ViewModel
 
     private void GetColumnDescription(MainElementData elementData, InstanceElement ie)
     {
-      var obj = new List<InstanceGroup>();
-      obj.Add(ie);
+      var queue = new List<InstanceGroup>();
+      queue.Add(ie);
       // The tree is walked breadth-first, and a column only takes documentation when it has no
       // description yet, so the shallowest match wins.
-      while (obj.Count() > 0)
+      while (queue.Count() > 0)
       {
-        var item = obj[0];
-        obj.RemoveAt(0);
+        var item = queue[0];
+        queue.RemoveAt(0);
 
         if (item is InstanceElement child)
         {
-          DataTableColumn table = elementData.ViewParams.Columns.Where(x => x.Name.Equals(child.SchemaElement.Name)).FirstOrDefault();
-          if (table != null && string.IsNullOrEmpty(table.Description) && !string.IsNullOrEmpty(child.Documentation))
-            table.Description = child.Documentation;
+          DataTableColumn column = elementData.ViewParams.Columns.Where(x => x.Name.Equals(child.SchemaElement.Name)).FirstOrDefault();
+          if (column != null && string.IsNullOrEmpty(column.Description) && !string.IsNullOrEmpty(child.Documentation))
+            column.Description = child.Documentation;
         }
 
         for (int index = 0; index < item.NoOfChildren; index++)
-          obj.Add(item.GetChild(index));
+          queue.Add(item.GetChild(index));
       }
     }
 
