@@ -58,7 +58,7 @@ namespace Sage.PL.JPK_V7.Viewer.Views
         {
             // The splash needs its own STA thread because WPF windows require STA; it pumps Win32
             // messages by hand since no Dispatcher.Run loop is started.
-            var t = new Thread((ThreadStart)(() =>
+            var t = new Thread(() =>
             {
                 var splashScreenWindow = new JPK_V7SplashControl();
 
@@ -76,7 +76,7 @@ namespace Sage.PL.JPK_V7.Viewer.Views
                 }
 
                 splashScreenWindow.Close();
-            }));
+            });
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             return t;
